@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace SoundReset
+{
+    public partial class App : Application
+    {
+    }
+}
