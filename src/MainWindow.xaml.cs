@@ -32,10 +32,10 @@ namespace SoundReset
 
         private void buttonResetDevice_Click(object sender, RoutedEventArgs e)
         {
-            SoundDevice(this.textBoxDeviceId.Text);
+            this.ResetDevice(this.textBoxDeviceId.Text);
         }
 
-        private void SoundDevice(string deviceInstancePath)
+        private void ResetDevice(string deviceInstancePath)
         {
             Guid classGuid = new Guid("{4d36e96c-e325-11ce-bfc1-08002be10318}");
             // Both messages are cleared first so the result of an earlier attempt never stays next
