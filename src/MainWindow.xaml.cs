@@ -21,8 +21,8 @@ namespace SoundReset
             InitializeComponent();
             // The preset path is filled in at start, so a reset works without typing.
             this.textBoxDeviceId.Text = this._hpSoundDeviceInstancePath;
-            this.buttonResetDevice.Click += new RoutedEventHandler(this.buttonResetDevice_Click);
-            this.buttonHpAudioDevice.Click += new RoutedEventHandler(this.buttonHpAudioDevice_Click);
+            this.buttonResetDevice.Click += this.buttonResetDevice_Click;
+            this.buttonHpAudioDevice.Click += this.buttonHpAudioDevice_Click;
         }
 
         private void buttonHpAudioDevice_Click(object sender, RoutedEventArgs e)
@@ -61,7 +61,7 @@ namespace SoundReset
             }
         }
 
-        private void Hyperlink_RequestNavigate(object sender, System.Windows.Navigation.RequestNavigateEventArgs e)
+        private void Hyperlink_RequestNavigate(object sender, RequestNavigateEventArgs e)
         {
             Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri));
             // Marking the event handled keeps WPF from also trying to navigate to the link itself.
